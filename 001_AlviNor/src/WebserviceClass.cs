@@ -17,7 +17,7 @@ namespace AlviNor {
         public bool statusIsOffline(string status) {
             return status.IndexOf("OFFLINE") > -1;
         }
-        public async Task<bool> statusCheck(string status, ContentPage page) {
+        public async Task<bool> statusCheck(string status, ContentPage page = null) {
             if (status != null && statusIsError(status)) {
                 if (page != null) await page.DisplayAlert("Avviso", "Il dispositivo non è riconosciuto.", "OK");
                 return false;
@@ -28,7 +28,8 @@ namespace AlviNor {
             return true;
         }
 
-        private string _proxyUri = "http://fw.device-proxy.example:8123";
+        private string _proxyUri = Environment.GetEnvironmentVariable("DEVICE_PROXY_URI") ?? "http://fw.device-proxy.example:8123";
+        private string _apAddress = Environment.GetEnvironmentVariable("DEVICE_AP_ADDRESS") ?? "192.168.4.1";
         private string senderId = "TEST";
 
         public WebserviceClass() {
@@ -117,12 +118,12 @@ namespace AlviNor {
         }
 
         public async Task<string> GetWifis() {
-            string str = await GetQuery("http://192.168.4.1/get-wifis");
+            string str = await GetQuery("http://" + _apAddress + "/get-wifis");
             return cleanResponse(str);
 
         }
         public async Task<string> SetWifi(string ssid, string password) {
-            string str = await GetQuery("http://192.168.4.1/setwifi?ssid=" + ssid + "&pass=" + password);
+            string str = await GetQuery("http://" + _apAddress + "/setwifi?ssid=" + ssid + "&pass=" + password);
             return cleanResponse(str);
 
         }

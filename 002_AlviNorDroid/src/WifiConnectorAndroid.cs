@@ -7,6 +7,7 @@ using System.Linq;
 using Android.Net;
 using Android.OS;
 
+[assembly: Xamarin.Forms.Dependency(typeof(AlviNor.Droid.WifiConnectorAndroid))]
 namespace AlviNor.Droid
 {
     class WifiConnectorAndroid : IWifiConnector
