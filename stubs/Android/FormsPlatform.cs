@@ -27,7 +27,7 @@ namespace Xamarin.Forms
             DependencyService.Get<ISystemResourcesProvider>();
             MessagingCenter.Subscribe<Page, AlertArguments>(Device.PlatformServices, Page.AlertSignalName, (page, alert) =>
             {
-                var accept = Environment.GetEnvironmentVariable("ALERT_ANSWER") != "cancel" || alert.Cancel == null;
+                var accept = alert.Accept != null && (Environment.GetEnvironmentVariable("ALERT_ANSWER") != "cancel" || alert.Cancel == null);
                 Android.Launcher.Print("Alert \"" + alert.Title + "\": " + alert.Message + " -> " + (accept ? alert.Accept : alert.Cancel));
                 alert.SetResult(accept);
             });

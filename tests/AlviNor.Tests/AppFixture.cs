@@ -63,7 +63,7 @@ namespace AlviNor.Tests
         public static void Until(Func<bool> condition, int seconds = 30)
         {
             var end = DateTime.Now.AddSeconds(seconds);
-            while (!Ui(condition))
+            while (!condition())
             {
                 Assert.True(DateTime.Now < end, "timed out waiting");
                 Thread.Sleep(100);
@@ -72,7 +72,9 @@ namespace AlviNor.Tests
 
         public static Shell Shell => (Shell)Application.Current.MainPage;
 
-        public static Page Screen => Ui(() => AndroidScreen.CurrentPage);
+        public static Page Screen => AndroidScreen.CurrentPage;
+
+        public static string TabTitle => Ui(() => Shell.CurrentItem.CurrentItem.Title);
 
         /// <summary>Closes what is open and shows the tab, as the back key and the tab bar would.</summary>
         public static T ShowTab<T>(int tab) where T : Page
@@ -83,6 +85,7 @@ namespace AlviNor.Tests
                 while (section.Navigation.ModalStack.Count > 0) section.Navigation.PopModalAsync();
                 section.Navigation.PopToRootAsync();
                 Shell.CurrentItem.CurrentItem = Shell.CurrentItem.Items[tab];
+                Shell.CurrentItem.CurrentItem.Navigation.PopToRootAsync();
             });
             Until(() => AndroidScreen.CurrentPage is T);
             return (T)Screen;
@@ -112,15 +115,30 @@ namespace AlviNor.Tests
         public static void TapRow(View row) => Ui(() =>
             row.Descendants().Append(row).OfType<View>().SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().First().SendTapped(row));
 
-        /// <summary>Types a code into NewItemPage and taps CONNETTI.</summary>
-        public static void AddDevice(Page list, string code)
+        /// <summary>Taps AGGIUNGI on a list page and returns the NewItemPage it opens.</summary>
+        public static Page OpenNewItem(Page list)
         {
             TapToolbar(list);
             Until(() => AndroidScreen.CurrentPage is AlviNor.Views.NewItemPage);
-            var page = Screen;
+            return Screen;
+        }
+
+        /// <summary>Types a code into NewItemPage and taps CONNETTI.</summary>
+        public static void Enter(Page page, string code)
+        {
             Ui(() => page.FindByName<Entry>("myTextCodice").Text = code);
             Tap(page.FindByName<Button>("myIndicator"));
         }
+
+        public static T Stored<T>(string id) where T : ItemsBase
+        {
+            if (typeof(T) == typeof(ItemSW)) return DependencyService.Get<MockDataSWStore>().GetItemAsync(id).Result as T;
+            if (typeof(T) == typeof(ItemTA)) return DependencyService.Get<MockDataTAStore>().GetItemAsync(id).Result as T;
+            return DependencyService.Get<MockDataTMStore>().GetItemAsync(id).Result as T;
+        }
+
+        public static T Listed<T>(Page list, string id) where T : ItemsBase => Ui(() =>
+            ((IEnumerable)list.FindByName<CollectionView>("ItemsCollectionView").ItemsSource).Cast<T>().FirstOrDefault(i => i.Id == id));
     }
 
     [CollectionDefinition("App")]
