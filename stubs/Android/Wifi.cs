@@ -95,10 +95,10 @@ namespace Android.Net
 
     static class Radio
     {
+        static string current = InRangeNetworks().FirstOrDefault();
+
         internal static readonly Wifi.WifiManager WifiManager = new Wifi.WifiManager();
         internal static readonly ConnectivityManager ConnectivityManager = new ConnectivityManager();
-
-        static string current = InRangeNetworks().FirstOrDefault();
 
         internal static string Current => current;
 

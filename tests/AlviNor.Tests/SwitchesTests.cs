@@ -1,4 +1,5 @@
 using AlviNor.Models;
+using AlviNor.ViewModels;
 using AlviNor.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -51,6 +52,7 @@ namespace AlviNor.Tests
             TapRow(Row(list, "SW03"));
             Until(() => AndroidScreen.CurrentPage is ItemSWDetailPage);
             detail = Screen;
+            Assert.Equal("Pulsante (5 secondi)", ((ItemSWDetailViewModel)detail.BindingContext).selectedModal);
             var mark = Mark;
             Tap(Find<Button>(detail, 1));
             Until(() => Printed(mark, "Alert \"Segnale\": Potenza segnale Wifi: OTTIMA (-60 dBm)"));
