@@ -1,7 +1,11 @@
 // Stand-in for Xamarin.Forms' Android platform (Forms.Init, FormsAppCompatActivity): platform services on the
 // launcher's UI thread, and a renderer's part: the page on screen is created, enabled and sent Appearing;
-// alerts and opened addresses are printed, and an alert is answered by the setting ALERT_ANSWER (accept by default).
+// each row of a list is printed as it shows, alerts and opened addresses are printed, an alert is answered by the
+// setting ALERT_ANSWER (accept by default), and a touch typed on the console reaches the page on screen.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -136,6 +140,89 @@ namespace Xamarin.Forms
             Android.Launcher.Print("Page appearing: " + tab + page.GetType().Name + (page.Title != null ? " \"" + page.Title + "\"" : ""));
             page.IsPlatformEnabled = true;
             page.SendAppearing();
+            foreach (var list in page.Descendants().OfType<CollectionView>())
+            {
+                PrintRows(list, list.ItemsSource);
+                if (list.ItemsSource is INotifyCollectionChanged items && listening.Add(items))
+                    items.CollectionChanged += (s, e) => { if (CurrentPage == page) PrintRows(list, e.NewItems); };
+            }
+        }
+
+        static readonly HashSet<INotifyCollectionChanged> listening = new HashSet<INotifyCollectionChanged>();
+
+        /// <summary>Prints each row as its template shows it: the visible texts and images.</summary>
+        static void PrintRows(CollectionView list, IEnumerable items)
+        {
+            foreach (var item in items ?? new object[0])
+            {
+                var row = Row(list, item);
+                var shown = row.Descendants().Where(e => e is VisualElement v && Visible(v, row)).Select(e =>
+                    e is Label label ? label.Text : e is ImageButton button ? (button.Source as FileImageSource)?.File : null);
+                Android.Launcher.Print("  row: " + string.Join(" | ", shown.Where(t => !string.IsNullOrEmpty(t))));
+            }
+        }
+
+        static View Row(CollectionView list, object item)
+        {
+            var row = (View)list.ItemTemplate.CreateContent();
+            row.BindingContext = item;
+            row.Parent = list;
+            return row;
+        }
+
+        static bool Visible(VisualElement element, Element row) =>
+            element.IsVisible && (element == row || !(element.Parent is VisualElement parent) || Visible(parent, row));
+
+        /// <summary>
+        /// A touch on the page on screen: "tab TITLE", "tap TEXT" (a button or toolbar item), "tap ID N" (the
+        /// Nth image button of a row), "open ID" (a row), "type N TEXT" (the Nth entry), "pick TEXT", "switch N
+        /// on|off", "back".
+        /// </summary>
+        internal static void Touch(string line)
+        {
+            var words = line.Trim().Split(' ');
+            var rest = line.Trim().Substring(words[0].Length).Trim();
+            var page = CurrentPage;
+            var views = page.Descendants().OfType<View>().ToList();
+            var list = views.OfType<CollectionView>().FirstOrDefault();
+            var item = list == null ? null : ((IEnumerable)list.ItemsSource).Cast<object>()
+                .FirstOrDefault(i => (i.GetType().GetProperty("Id")?.GetValue(i) as string) == words.ElementAtOrDefault(1));
+            switch (words[0])
+            {
+                case "tab":
+                    var shell = (Shell)Application.Current.MainPage;
+                    shell.CurrentItem.CurrentItem = shell.CurrentItem.Items.First(t => t.Title == rest);
+                    break;
+                case "tap" when item != null:
+                    ((IButtonController)Row(list, item).Descendants().OfType<ImageButton>().ElementAt(int.Parse(words[2]))).SendClicked();
+                    break;
+                case "tap":
+                    var button = views.OfType<Button>().FirstOrDefault(b => b.Text == rest);
+                    if (button != null) ((IButtonController)button).SendClicked();
+                    else ((IMenuItemController)page.ToolbarItems.First(t => t.Text == rest)).Activate();
+                    break;
+                case "open":
+                    var row = Row(list, item);
+                    row.Descendants().Append(row).OfType<View>().SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().First().SendTapped(row);
+                    break;
+                case "type":
+                    views.OfType<Entry>().ElementAt(int.Parse(words[1])).Text = rest.Substring(words[1].Length).Trim();
+                    break;
+                case "pick":
+                    var picker = views.OfType<Picker>().First();
+                    picker.SelectedIndex = picker.Items.IndexOf(rest);
+                    break;
+                case "switch":
+                    views.OfType<Switch>().ElementAt(int.Parse(words[1])).IsToggled = words[2] == "on";
+                    break;
+                case "back":
+                    if (page.Navigation.ModalStack.Count > 0) page.Navigation.PopModalAsync();
+                    else page.Navigation.PopAsync();
+                    break;
+                default:
+                    Android.Launcher.Print("Unknown touch: " + line);
+                    break;
+            }
         }
 
         static Page OnScreen(Page page)

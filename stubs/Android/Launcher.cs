@@ -1,5 +1,5 @@
 // Stand-in for Android's host: creates the [Application] class and calls OnCreate, then the MainLauncher
-// activity and its OnCreate, all on one UI thread; prints what the phone would show.
+// activity and its OnCreate, all on one UI thread; prints what the phone would show and delivers touches.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,10 +36,17 @@ namespace Android
 
         internal static void Post(Action action) => queue.Add(action);
 
-        /// <summary>Starts the app of the given assembly and keeps running until the process is stopped.</summary>
+        /// <summary>Starts the app of the given assembly, hands each line typed on the console to the page on screen as a
+        /// touch, and keeps running until the process is stopped.</summary>
         public static void Run(Assembly head)
         {
             Start(head);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                var touch = line;
+                if (touch.Trim() != "") Post(() => Xamarin.Forms.AndroidScreen.Touch(touch));
+            }
             Thread.Sleep(Timeout.Infinite);
         }
 
