@@ -22,6 +22,9 @@ namespace DeviceProxy
         public string Token;
         public readonly Dictionary<string, string> State = new Dictionary<string, string>();
 
+        /// <summary>Held while a request or a pulse's fall back reads or changes any device.</summary>
+        public static readonly object Gate = new object();
+
         string Kind => Firmware.Substring(0, 2).ToLower();
 
         public string Status()
@@ -38,7 +41,7 @@ namespace DeviceProxy
                 var output = "out" + (command == "click" ? "0" : command.Substring(5));
                 var timer = int.Parse(State["timer"]);
                 State[output] = timer > 0 || State[output] == "0" ? "1" : "0";
-                if (timer > 0) Task.Delay(timer).ContinueWith(_ => { lock (this) State[output] = "0"; });
+                if (timer > 0) Task.Delay(timer).ContinueWith(_ => { lock (Gate) State[output] = "0"; });
             }
             else if (command == "mode-step") State["timer"] = "0";
             else if (command.StartsWith("mode-pulse-")) State["timer"] = command.Substring(11);
@@ -98,7 +101,7 @@ namespace DeviceProxy
                     HttpListenerContext context;
                     try { context = await listener.GetContextAsync(); } catch (Exception) { return; }
                     string reply;
-                    lock (this) reply = Handle(context.Request);
+                    lock (Device.Gate) reply = Handle(context.Request);
                     var bytes = Encoding.UTF8.GetBytes(reply ?? "Not found");
                     context.Response.StatusCode = reply == null ? 404 : 200;
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
