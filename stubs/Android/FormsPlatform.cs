@@ -178,7 +178,7 @@ namespace Xamarin.Forms
         /// Nth image button of a row), "open ID" (a row), "type N TEXT" (the Nth entry), "pick TEXT", "switch N
         /// on|off", "back".
         /// </summary>
-        internal static void Touch(string line)
+        public static void Touch(string line)
         {
             var words = line.Trim().Split(' ');
             var rest = line.Trim().Substring(words[0].Length).Trim();

@@ -21,7 +21,7 @@ namespace AlviNor.Tests
             Until(() => Listed<ItemTA>(list, "TA02")?.CH1 == "icon_ta_alarm.png");
             Assert.Equal("icon_ta_ok.png", Listed<ItemTA>(list, "TA02").CH2);
             Assert.Equal(CrossFirebasePushNotification.Current.Token, app.Proxy["TA02"].Token);
-            Tap(Find<ImageButton>(Row(list, "TA02"), 0));
+            Touch("tap TA02 0");
             Until(() => Stored<ItemTA>("TA02").CH1 == "icon_ta_ok.png" && Listed<ItemTA>(list, "TA02").CH1 == "icon_ta_ok.png");
         }
 
@@ -30,7 +30,7 @@ namespace AlviNor.Tests
         {
             var list = ShowTab<ItemsTAPage>(1);
             Until(() => Listed<ItemTA>(list, "TA04") != null);
-            TapRow(Row(list, "TA04"));
+            Touch("open TA04");
             Until(() => AndroidScreen.CurrentPage is ItemTADetailPage);
             var detail = Screen;
             Ui(() =>

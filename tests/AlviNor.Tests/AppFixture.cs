@@ -101,19 +101,8 @@ namespace AlviNor.Tests
 
         public static void TapToolbar(Page page) => Ui(() => ((IMenuItemController)page.ToolbarItems[0]).Activate());
 
-        /// <summary>The row a list page shows for the item, as its renderer would create it from the template.</summary>
-        public static View Row(Page page, string id) => Ui(() =>
-        {
-            var list = page.FindByName<CollectionView>("ItemsCollectionView");
-            var item = ((IEnumerable)list.ItemsSource).Cast<ItemsBase>().First(i => i.Id == id);
-            var row = (View)list.ItemTemplate.CreateContent();
-            row.BindingContext = item;
-            row.Parent = list;
-            return row;
-        });
-
-        public static void TapRow(View row) => Ui(() =>
-            row.Descendants().Append(row).OfType<View>().SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().First().SendTapped(row));
+        /// <summary>A touch on the page on screen, as typed on the start command's console.</summary>
+        public static void Touch(string line) => Ui(() => AndroidScreen.Touch(line));
 
         /// <summary>Taps AGGIUNGI on a list page and returns the NewItemPage it opens.</summary>
         public static Page OpenNewItem(Page list)

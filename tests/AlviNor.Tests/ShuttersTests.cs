@@ -18,14 +18,14 @@ namespace AlviNor.Tests
         {
             var list = ShowTab<ItemsTMPage>(2);
             Until(() => Listed<ItemTM>(list, "TM02")?.CommandOn == "icon_tm_open.png");
-            Tap(Find<ImageButton>(Row(list, "TM02"), 0));
+            Touch("tap TM02 0");
             Until(() => app.Proxy["TM02"].State["a"] == "open");
-            Tap(Find<ImageButton>(Row(list, "TM02"), 1));
+            Touch("tap TM02 1");
             Until(() => app.Proxy["TM02"].State["a"] == "close");
 
             Until(() => Listed<ItemTM>(list, "TMX9")?.Offline == true);
             var mark = Mark;
-            Tap(Find<ImageButton>(Row(list, "TMX9"), 0));
+            Touch("tap TMX9 0");
             Until(() => Printed(mark, "Toast: Dispositivo offline."));
         }
 
@@ -34,14 +34,14 @@ namespace AlviNor.Tests
         {
             var list = ShowTab<ItemsTMPage>(2);
             Until(() => Listed<ItemTM>(list, "TM03") != null);
-            TapRow(Row(list, "TM03"));
+            Touch("open TM03");
             Until(() => AndroidScreen.CurrentPage is ItemTMDetailPage);
             Ui(() => Find<Entry>(Screen).Text = "Salotto");
             Tap(Find<Button>(Screen, 0));
             Until(() => Stored<ItemTM>("TM03").Description == "Salotto");
 
             Until(() => AndroidScreen.CurrentPage == list);
-            TapRow(Row(list, "TM03"));
+            Touch("open TM03");
             Until(() => AndroidScreen.CurrentPage is ItemTMDetailPage);
             Tap(Find<Button>(Screen, 2));
             Until(() => Stored<ItemTM>("TM03") == null && Listed<ItemTM>(list, "TM03") == null);

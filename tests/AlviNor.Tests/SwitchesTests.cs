@@ -20,13 +20,13 @@ namespace AlviNor.Tests
             var list = ShowTab<ItemsSWPage>(0);
             Until(() => Listed<ItemSW>(list, "SW02")?.Command == "icon_sw_on.png");
             Assert.Equal("icon_sw_off.png", Listed<ItemSW>(list, "SW02").Command1);
-            Tap(Find<ImageButton>(Row(list, "SW02"), 1));
+            Touch("tap SW02 1");
             Until(() => app.Proxy["SW02"].State["out1"] == "1");
             Until(() => Stored<ItemSW>("SW02").statusOut1);
 
             Until(() => Listed<ItemSW>(list, "SWX9")?.Offline == true);
             var mark = Mark;
-            Tap(Find<ImageButton>(Row(list, "SWX9"), 0));
+            Touch("tap SWX9 0");
             Until(() => Printed(mark, "Toast: Dispositivo offline."));
             Assert.False(Printed(mark, "Toast: Invio comando..."));
         }
@@ -36,7 +36,7 @@ namespace AlviNor.Tests
         {
             var list = ShowTab<ItemsSWPage>(0);
             Until(() => Listed<ItemSW>(list, "SW03")?.lastStatus != null);
-            TapRow(Row(list, "SW03"));
+            Touch("open SW03");
             Until(() => AndroidScreen.CurrentPage is ItemSWDetailPage);
             var detail = Screen;
             Ui(() =>
@@ -49,7 +49,7 @@ namespace AlviNor.Tests
             Until(() => Stored<ItemSW>("SW03").statusTimer == 5000 && Stored<ItemSW>("SW03").Description == "Cucina");
 
             Until(() => AndroidScreen.CurrentPage == list);
-            TapRow(Row(list, "SW03"));
+            Touch("open SW03");
             Until(() => AndroidScreen.CurrentPage is ItemSWDetailPage);
             detail = Screen;
             Assert.Equal("Pulsante (5 secondi)", ((ItemSWDetailViewModel)detail.BindingContext).selectedModal);
@@ -60,7 +60,7 @@ namespace AlviNor.Tests
             Until(() => Stored<ItemSW>("SW03") == null && Listed<ItemSW>(list, "SW03") == null);
 
             Until(() => Listed<ItemSW>(list, "SW04") != null);
-            TapRow(Row(list, "SW04"));
+            Touch("open SW04");
             Until(() => AndroidScreen.CurrentPage is ItemSWDetailPage);
             Tap(Find<Button>(Screen, 3));
             Until(() => app.Proxy["SW04"].Setup && Stored<ItemSW>("SW04") == null);
