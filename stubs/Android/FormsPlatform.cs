@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Forms' Android platform (Forms.Init, FormsAppCompatActivity): platform services on the
 // launcher's UI thread, and a renderer's part: the page on screen is created, enabled and sent Appearing;
 // each row of a list is printed as it shows, alerts and opened addresses are printed, an alert is answered by the
-// setting ALERT_ANSWER (accept by default), and a touch typed on the console reaches the page on screen.
+// setting ALERT_ANSWER (accept by default), and a touch typed on the console reaches the page on screen ("show"
+// prints that page; "push" and "notification" play the push service's part).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -156,9 +157,37 @@ namespace Xamarin.Forms
             foreach (var item in items ?? new object[0])
             {
                 var row = Row(list, item);
-                var shown = row.Descendants().Where(e => e is VisualElement v && Visible(v, row)).Select(e =>
-                    e is Label label ? label.Text : e is ImageButton button ? (button.Source as FileImageSource)?.File : null);
+                var shown = row.Descendants().Where(e => e is VisualElement v && Visible(v, row)).Select(Text);
                 Android.Launcher.Print("  row: " + string.Join(" | ", shown.Where(t => !string.IsNullOrEmpty(t))));
+            }
+        }
+
+        /// <summary>Prints the page on screen as it shows, in page order: its visible texts, fields and list rows.</summary>
+        static void Show(Page page)
+        {
+            foreach (var element in InPageOrder(page).Where(e => e is VisualElement v && Visible(v, page)))
+            {
+                if (element is CollectionView list) PrintRows(list, list.ItemsSource);
+                else if (!string.IsNullOrEmpty(Text(element))) Android.Launcher.Print("  " + Text(element));
+            }
+        }
+
+        static IEnumerable<Element> InPageOrder(Element element) => new[] { element }.Concat(!(element is CollectionView list)
+            ? ((IElementController)element).LogicalChildren.SelectMany(InPageOrder)
+            : list.EmptyView is Element empty && !((IEnumerable)list.ItemsSource ?? new object[0]).Cast<object>().Any() ? InPageOrder(empty) : new Element[0]);
+
+        /// <summary>What a view shows as text: a label's text, an image button's icon, a field's content.</summary>
+        static string Text(Element element)
+        {
+            switch (element)
+            {
+                case Label label: return label.FormattedText?.ToString() ?? label.Text;
+                case ImageButton button: return (button.Source as FileImageSource)?.File;
+                case Button button: return "[" + button.Text + "]";
+                case Entry entry: return "entry: " + (entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text);
+                case Switch toggle: return "switch: " + (toggle.IsToggled ? "on" : "off");
+                case Picker picker: return picker.Title + ": " + string.Join(", ", picker.Items) + " (selected: " + picker.SelectedItem + ")";
+                default: return null;
             }
         }
 
@@ -176,7 +205,8 @@ namespace Xamarin.Forms
         /// <summary>
         /// A touch on the page on screen: "tab TITLE", "tap TEXT" (a button or toolbar item), "tap ID N" (the
         /// Nth image button of a row), "open ID" (a row), "type N TEXT" (the Nth entry), "pick TEXT", "switch N
-        /// on|off", "back".
+        /// on|off", "back"; "show" prints the page; "push TOPIC k=v;..." and "notification TOPIC k=v;..." are the
+        /// push service's part: a data message to a topic, and the user opening a notification of that topic.
         /// </summary>
         public static void Touch(string line)
         {
@@ -218,6 +248,17 @@ namespace Xamarin.Forms
                 case "back":
                     if (page.Navigation.ModalStack.Count > 0) page.Navigation.PopModalAsync();
                     else page.Navigation.PopAsync();
+                    break;
+                case "show":
+                    Show(page);
+                    break;
+                case "push":
+                case "notification":
+                    var data = rest.Substring(words[1].Length).Split(';').Where(p => p.Trim() != "")
+                        .Select(p => p.Trim().Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => (object)p.ElementAtOrDefault(1));
+                    var client = Plugin.FirebasePushNotification.CrossFirebasePushNotification.Client;
+                    if (!(words[0] == "push" ? client.Deliver(words[1], data) : client.Open(words[1], data)))
+                        Android.Launcher.Print("Push: topic \"" + words[1] + "\" not subscribed, nothing delivered");
                     break;
                 default:
                     Android.Launcher.Print("Unknown touch: " + line);
