@@ -168,7 +168,7 @@ namespace Xamarin.Forms
             foreach (var element in InPageOrder(page).Where(e => e is VisualElement v && Visible(v, page)))
             {
                 if (element is CollectionView list) PrintRows(list, list.ItemsSource);
-                else if (!string.IsNullOrEmpty(Text(element))) Android.Launcher.Print("  " + Text(element));
+                else if (Text(element) is string text && text != "") Android.Launcher.Print("  " + text);
             }
         }
 
