@@ -41,9 +41,15 @@ namespace AlviNor.Droid
                     Ssid = formattedSsid
                 };
 
-                // The legacy path sets up an open network, and the password is not applied to this
-                // configuration.
-                wifiConfig.AllowedKeyManagement.Set((int)KeyManagementType.None);
+                // An empty password sets up an open network; any other is applied as the WPA key.
+                if (string.IsNullOrEmpty(password))
+                {
+                    wifiConfig.AllowedKeyManagement.Set((int)KeyManagementType.None);
+                }
+                else
+                {
+                    wifiConfig.PreSharedKey = formattedPassword;
+                }
 
                 int networkId = wifiManager.AddNetwork(wifiConfig);
 

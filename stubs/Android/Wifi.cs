@@ -143,6 +143,7 @@ namespace Android.Net.Wifi
     {
         public string Ssid { get; set; }
         public int NetworkId { get; set; }
+        public string PreSharedKey { get; set; }
         public Java.Util.BitSet AllowedKeyManagement { get; } = new Java.Util.BitSet();
     }
 

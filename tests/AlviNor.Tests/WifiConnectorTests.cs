@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Threading;
+using Android.Net.Wifi;
 using AlviNor.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -24,6 +26,10 @@ namespace AlviNor.Tests
                 Assert.True(connector.CheckWifi("BrimeRiaSU01"));
                 connector.DisconnectWifi();
                 Assert.True(connector.CheckWifi("Casa"));
+
+                connector.ConnectToWifi("Casa", "segreta", available.Set);
+                var wifiManager = (WifiManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.WifiService);
+                if (sdk == "28") Assert.Equal("\"segreta\"", wifiManager.ConfiguredNetworks.Last().PreSharedKey);
 
                 connector.ConnectToWifi("BrimeRiaZZ99", "", available.Reset);
                 Thread.Sleep(200);
