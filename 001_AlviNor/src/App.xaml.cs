@@ -127,8 +127,8 @@ namespace AlviNor
             {
                 // Push ids carry the same prefix as the topic names, so lowercasing and removing
                 // "wiselco" gives the bare device id. For example, "WiselcoAB12" becomes "ab12",
-                // which matches Id "AB12".
-                if (data["wiselco.id"].ToString().ToLower().Replace("wiselco", "") == ta.Id.ToLower()) {
+                // which matches Id "AB12". A push without "wiselco.id" updates no alarm.
+                if (data.ContainsKey("wiselco.id") && data["wiselco.id"].ToString().ToLower().Replace("wiselco", "") == ta.Id.ToLower()) {
                     ta.FromStatus(data["wiselco.status"].ToString());
                     // Clearing the cached status and setting needRefresh makes the device load
                     // fresh status.

@@ -123,7 +123,7 @@ namespace AlviNor {
 
         }
         public async Task<string> SetWifi(string ssid, string password) {
-            string str = await GetQuery("http://" + _apAddress + "/setwifi?ssid=" + ssid + "&pass=" + password);
+            string str = await GetQuery("http://" + _apAddress + "/setwifi?ssid=" + Uri.EscapeDataString(ssid) + "&pass=" + Uri.EscapeDataString(password ?? ""));
             return cleanResponse(str);
 
         }

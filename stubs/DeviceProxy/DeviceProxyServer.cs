@@ -131,6 +131,7 @@ namespace DeviceProxy
                 if (request.Url.AbsolutePath == "/setwifi" && Wifis.Contains(request.QueryString["ssid"]))
                 {
                     accessPoint.Setup = false;
+                    accessPoint.State["pass"] = request.QueryString["pass"];
                     return "?OK";
                 }
                 return "?ERR";

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using AlviNor.Models;
 using AlviNor.Views;
@@ -38,8 +37,6 @@ namespace AlviNor.Tests
         [Fact]
         public void DeviceInSetupModeGetsTheNetworkThroughItsAccessPoint()
         {
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             var page = OpenNewItem(ShowTab<ItemsSWPage>(0));
             var mark = Mark;
             Enter(page, "su02");
@@ -49,15 +46,16 @@ namespace AlviNor.Tests
             Until(() => AndroidScreen.CurrentPage is WifiItemPage wifiPage && wifiPage.Wifis != null, 20);
             var wifi = (WifiItemPage)Screen;
             Assert.True(Printed(mark, "Wi-Fi: connected to BrimeRiaSU01"));
-            Assert.Equal(new[] { "Casa", "Ufficio" }, wifi.Wifis.Select(w => w.Name));
+            Assert.Equal(new[] { "Casa", "Ufficio & Co+1" }, wifi.Wifis.Select(w => w.Name));
             Ui(() =>
             {
-                Find<Picker>(wifi).SelectedIndex = 0;
-                Find<Entry>(wifi).Text = "segreta";
+                Find<Picker>(wifi).SelectedIndex = 1;
+                Find<Entry>(wifi).Text = "se greta#1";
             });
             Tap(Find<Button>(wifi));
             Until(() => AndroidScreen.CurrentPage is ItemSWDetailPage detail && detail.Title == "SU01", 40);
             Assert.False(app.Proxy["SU01"].Setup);
+            Assert.Equal("se greta#1", app.Proxy["SU01"].State["pass"]);
             Assert.True(Printed(mark, "Wi-Fi: connected to Casa"));
             Until(() => Stored<ItemSW>("SU01")?.SwType == "2");
         }

@@ -29,7 +29,7 @@ namespace AlviNor.Tests
             listener.Start();
             var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Proxy = new DeviceProxyServer("--port", port.ToString(), "--wifis", "Casa,Ufficio",
+            Proxy = new DeviceProxyServer("--port", port.ToString(), "--wifis", "Casa,Ufficio & Co+1",
                 "SU01=sw1218:setup", "SW01=sw1418", "SW02=sw1418:out0=1", "SW03=sw1418", "SW04=sw1418",
                 "TA01=ta1018", "TA02=ta1018:in0=1", "TA03=ta1018", "TA04=ta1018", "TM01=tm1018", "TM02=tm1018", "TM03=tm1018");
             Proxy.Start();

@@ -130,6 +130,7 @@ namespace AlviNor.ViewModels
             }
             catch (Exception)
             {
+                ShortAlert("Aggiornamento non riuscito.");
             }
             finally
             {

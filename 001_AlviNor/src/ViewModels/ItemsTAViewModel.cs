@@ -132,6 +132,7 @@ namespace AlviNor.ViewModels
             }
             catch (Exception)
             {
+                ShortAlert("Aggiornamento non riuscito.");
             }
             finally
             {

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
@@ -72,11 +73,18 @@ namespace AlviNor.Views
 
             MessagingCenter.Subscribe<WifiItemPage, string>(this, "WifiDone", async (obj, itm) =>
             {
-           
+                // A page already closed is not the one that opened WifiItemPage: it only unsubscribes.
+                if (!Navigation.ModalStack.Contains(Parent))
+                {
+                    MessagingCenter.Unsubscribe<WifiItemPage, string>(this, "WifiDone");
+                    return;
+                }
                 Save_Clicked(null, null);
 
             });
         }
+
+        bool ignorePing;
 
         async void Save_Clicked(object sender, EventArgs e)
         {
@@ -95,8 +103,8 @@ namespace AlviNor.Views
             myStackLoading.IsVisible = true;
 
             // A "*" anywhere in the code skips the local ping requirement; it is detected before
-            // being stripped on the next line.
-            bool ignorePing = Item.Id.IndexOf("*") > -1;
+            // being stripped on the next line, and kept for the rerun after "WifiDone" (no sender).
+            if (sender != null) ignorePing = Item.Id.IndexOf("*") > -1;
 
             // Example: "ab12*3" becomes Id "AB123" with ignorePing true.
             Item.Id = Item.Id.Replace("*", "").ToUpper();
