@@ -12,7 +12,7 @@ namespace AlviNor.Droid
 {
     class WifiConnectorAndroid : IWifiConnector
     {
-        public ConnectivityManager _wifiManager;
+        public ConnectivityManager _connectivityManager;
         NetworkCallback _networkCallback;
 
         string _lastSsid;
@@ -21,7 +21,7 @@ namespace AlviNor.Droid
             // API 29 (Android 10) splits the paths: below it the phone's saved Wi-Fi
             // configurations are edited, from it a network request is filed through
             // ConnectivityManager.
-            if ((int)Build.VERSION.SdkInt < 29)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
             {
                 var wifiManager = Android.App.Application.Context.GetSystemService(Context.WifiService) as WifiManager;
 
@@ -51,7 +51,7 @@ namespace AlviNor.Droid
                     wifiConfig.PreSharedKey = formattedPassword;
                 }
 
-                int networkId = wifiManager.AddNetwork(wifiConfig);
+                wifiManager.AddNetwork(wifiConfig);
 
                 // The network is looked up by quoted SSID among saved configurations rather than
                 // by the returned id, and the connection stops here if none matches.
@@ -63,13 +63,13 @@ namespace AlviNor.Droid
                     return;
                 }
                 wifiManager.Disconnect();
-                bool result = wifiManager.EnableNetwork(scannedNetwork.NetworkId, true);
+                wifiManager.EnableNetwork(scannedNetwork.NetworkId, true);
             }
             else
             {
 
-                _wifiManager = Android.App.Application.Context.GetSystemService(Context.ConnectivityService) as ConnectivityManager;
-                _networkCallback = new NetworkCallback(_wifiManager)
+                _connectivityManager = Android.App.Application.Context.GetSystemService(Context.ConnectivityService) as ConnectivityManager;
+                _networkCallback = new NetworkCallback(_connectivityManager)
                 {
                     NetworkAvailable = (network) =>
                     {
@@ -92,13 +92,13 @@ namespace AlviNor.Droid
                                                 .RemoveCapability(NetCapability.Internet)
                                                 .SetNetworkSpecifier(specifier)
                                                 .Build();
-                _wifiManager.RequestNetwork(request, _networkCallback);
+                _connectivityManager.RequestNetwork(request, _networkCallback);
             }
         }
 
         public void DisconnectWifi()
         {
-            if ((int)Build.VERSION.SdkInt < 29)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
             {
                 if (_lastSsid == null) return;
                 var wifiManager = Android.App.Application.Context.GetSystemService(Context.WifiService) as WifiManager;
@@ -106,15 +106,15 @@ namespace AlviNor.Droid
                 var scannedNetwork = wifiManager.ConfiguredNetworks.FirstOrDefault(n => n.Ssid.ToLower() == _lastSsid.ToLower());
 
                 if (scannedNetwork == null) return;
-                bool result = wifiManager.EnableNetwork(scannedNetwork.NetworkId, true);
+                wifiManager.EnableNetwork(scannedNetwork.NetworkId, true);
             }
             else
             {
-                if (_networkCallback == null || _wifiManager == null) return;
+                if (_networkCallback == null || _connectivityManager == null) return;
                 // Unbinding comes before unregistering so process traffic returns to the default
                 // network, not the network being released.
-                _wifiManager.BindProcessToNetwork(null);
-                _wifiManager.UnregisterNetworkCallback(_networkCallback);
+                _connectivityManager.BindProcessToNetwork(null);
+                _connectivityManager.UnregisterNetworkCallback(_networkCallback);
             }
         }
 
