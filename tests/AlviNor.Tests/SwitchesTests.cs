@@ -52,7 +52,7 @@ namespace AlviNor.Tests
             Touch("open SW03");
             Until(() => AndroidScreen.CurrentPage is ItemSWDetailPage);
             detail = Screen;
-            Assert.Equal("Pulsante (5 secondi)", ((ItemSWDetailViewModel)detail.BindingContext).selectedModal);
+            Assert.Equal("Pulsante (5 secondi)", ((ItemSWDetailViewModel)detail.BindingContext).selectedMode);
             var mark = Mark;
             Tap(Find<Button>(detail, 1));
             Until(() => Printed(mark, "Alert \"Segnale\": Potenza segnale Wifi: OTTIMA (-60 dBm)"));

@@ -61,7 +61,7 @@ namespace AlviNor.Services
         /// </summary>
         public async Task<IEnumerable<ItemSW>> GetItemsAsync(bool forceRefresh = false)
         {
-            return await _database.Table<ItemSW>().ToListAsync(); ;
+            return await _database.Table<ItemSW>().ToListAsync();
         }
     }
 }

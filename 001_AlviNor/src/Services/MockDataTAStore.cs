@@ -61,7 +61,7 @@ namespace AlviNor.Services
         /// </summary>
         public async Task<IEnumerable<ItemTA>> GetItemsAsync(bool forceRefresh = false)
         {
-            return await _database.Table<ItemTA>().ToListAsync(); ;
+            return await _database.Table<ItemTA>().ToListAsync();
         }
     }
 }

@@ -61,7 +61,7 @@ namespace AlviNor.Services
         /// </summary>
         public async Task<IEnumerable<ItemTM>> GetItemsAsync(bool forceRefresh = false)
         {
-            return await _database.Table<ItemTM>().ToListAsync(); ;
+            return await _database.Table<ItemTM>().ToListAsync();
         }
     }
 }

@@ -6,8 +6,8 @@ namespace AlviNor.ViewModels
     public class ItemSWDetailViewModel : BaseViewModel
     {
         public ItemSW Item { get; set; }
-        public List<string> Modals { get; set; }
-        public string selectedModal { get; set; }
+        public List<string> Modes { get; set; }
+        public string selectedMode { get; set; }
 
         public ItemSWDetailViewModel(ItemSW item = null)
         {
@@ -16,7 +16,7 @@ namespace AlviNor.ViewModels
             Item = item;
             // The display order of these labels defines each choice's position, so reordering them
             // changes what a stored position refers to.
-            Modals = new List<string>() { "Interruttore", "Pulsante (2 secondi)", "Pulsante (5 secondi)", "Pulsante (10 secondi)" };
+            Modes = new List<string>() { "Interruttore", "Pulsante (2 secondi)", "Pulsante (5 secondi)", "Pulsante (10 secondi)" };
         }
     }
 }

@@ -33,9 +33,8 @@ namespace AlviNor.ViewModels
                 }
                 if (found == false)
                 {
-                    var _item = item as ItemSW;
-                    Items.Add(_item);
-                    await DataSWStore.AddItemAsync(_item);
+                    Items.Add(item);
+                    await DataSWStore.AddItemAsync(item);
                 }
             });
             MessagingCenter.Subscribe<ItemsSWPage, ItemSW>(this, "UpdateItem", async (obj, item) =>

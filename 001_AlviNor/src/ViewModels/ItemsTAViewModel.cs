@@ -32,9 +32,8 @@ namespace AlviNor.ViewModels
                 }
                 if (found == false)
                 {
-                    var _item = item as ItemTA;
-                    Items.Add(_item);
-                    await DataTAStore.AddItemAsync(_item);
+                    Items.Add(item);
+                    await DataTAStore.AddItemAsync(item);
                 }
             });
             MessagingCenter.Subscribe<ItemsTAPage, ItemTA>(this, "UpdateItem", async (obj, item) =>

@@ -31,9 +31,8 @@ namespace AlviNor.ViewModels
                 }
                 if (found == false)
                 {
-                    var _item = item as ItemTM;
-                    Items.Add(_item);
-                    await DataTMStore.AddItemAsync(_item);
+                    Items.Add(item);
+                    await DataTMStore.AddItemAsync(item);
                 }
             });
             MessagingCenter.Subscribe<ItemsTMPage, ItemTM>(this, "UpdateItem", async (obj, item) =>

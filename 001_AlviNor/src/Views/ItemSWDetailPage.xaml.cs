@@ -22,11 +22,11 @@ namespace AlviNor.Views
             // Maps the stored pulse length to a picker entry by threshold: 10000 or more picks
             // index 3, 5000 or more picks 2, 1000 or more picks 1, anything lower picks 0 (step).
             // Save stores 2000 for index 1, which maps back to 1 here.
-            if (viewModel.Item.statusTimer >= 10000) { viewModel.selectedModal = viewModel.Modals[3]; } else
+            if (viewModel.Item.statusTimer >= 10000) { viewModel.selectedMode = viewModel.Modes[3]; } else
             {
-                if (viewModel.Item.statusTimer >= 5000) { viewModel.selectedModal = viewModel.Modals[2]; } else
+                if (viewModel.Item.statusTimer >= 5000) { viewModel.selectedMode = viewModel.Modes[2]; } else
                 {
-                    if (viewModel.Item.statusTimer >= 1000) { viewModel.selectedModal = viewModel.Modals[1]; } else { viewModel.selectedModal = viewModel.Modals[0];  }
+                    if (viewModel.Item.statusTimer >= 1000) { viewModel.selectedMode = viewModel.Modes[1]; } else { viewModel.selectedMode = viewModel.Modes[0];  }
                 }
             }
             
@@ -54,7 +54,7 @@ namespace AlviNor.Views
 
             // Index order must match the constructor's thresholds. Any index other than 1 to 3,
             // including -1 when nothing is selected, sends step mode with timer 0.
-            if (viewModel.Modals.IndexOf(viewModel.selectedModal) == 3)
+            if (viewModel.Modes.IndexOf(viewModel.selectedMode) == 3)
             {
                 // The timer is set locally before the command is awaited, so the item sent with
                 // "UpdateItem" carries the new value.
@@ -62,14 +62,14 @@ namespace AlviNor.Views
                 await viewModel.Webservice.SendCommand(viewModel.Item.Id, "mode-pulse-10000");
             } else
             {
-                if (viewModel.Modals.IndexOf(viewModel.selectedModal) == 2)
+                if (viewModel.Modes.IndexOf(viewModel.selectedMode) == 2)
                 {
                     viewModel.Item.statusTimer = 5000;
                     await viewModel.Webservice.SendCommand(viewModel.Item.Id, "mode-pulse-5000");
                 }
                 else
                 {
-                    if (viewModel.Modals.IndexOf(viewModel.selectedModal) == 1)
+                    if (viewModel.Modes.IndexOf(viewModel.selectedMode) == 1)
                     {
                         viewModel.Item.statusTimer = 2000;
                         await viewModel.Webservice.SendCommand(viewModel.Item.Id, "mode-pulse-2000");

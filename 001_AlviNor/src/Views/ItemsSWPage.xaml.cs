@@ -57,8 +57,7 @@ namespace AlviNor.Views
 
         private async void ActionSend(System.Object sender, String ch)
         {
-            var ee = (BindableObject)sender;
-            var item = (ItemSW)ee.BindingContext;
+            var item = (ItemSW)((BindableObject)sender).BindingContext;
             // A null lastStatus is treated as a previous command still pending, so a second toggle
             // is refused until it clears.
             if (item.Offline == true)

@@ -19,29 +19,9 @@ namespace AlviNor.Views
         /// </summary>
         public ItemsBase Item { get; set; }
 
-        public WebserviceClass Webservice
-        {
-            get
-            {
-                var item = DependencyService.Get<WebserviceClass>();
-                return item;
+        public WebserviceClass Webservice => DependencyService.Get<WebserviceClass>();
 
-
-
-            }
-        }
-
-        public IWifiConnector wifiConnector
-        {
-            get
-            {
-                var item = DependencyService.Get<IWifiConnector>();
-                return item;
-
-
-
-            }
-        }
+        public IWifiConnector wifiConnector => DependencyService.Get<IWifiConnector>();
 
         public void LongAlert(string message)
         {
@@ -131,7 +111,7 @@ namespace AlviNor.Views
 
                     // Firmware is compared case-insensitively; any unlisted model falls to the
                     // error alert and nothing is added.
-                    switch (firmware.ToString().ToLower())
+                    switch (firmware.ToLower())
                     {
                         case "sw1418":
 
